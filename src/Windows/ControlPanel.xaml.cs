@@ -136,6 +136,7 @@ namespace BRADEZO.Windows
             workerInitilizeUIData.RunWorkerAsync();
             //try backgroun check for services, full app initialization
             //doesn waitfor this task
+            workerCheckMAMPPROServices.RunWorkerAsync();
             CheckAndNotifyFromBackground();
 
 
@@ -860,7 +861,7 @@ namespace BRADEZO.Windows
                 data.MyWebLink = Settings.ReadAppSetting("MyWebLink");
 
                 dv.Add2Log("I", "Initialize CloudFileRev.");
-                data.MyWebLink = Settings.ReadAppSetting("CloudFileRev");
+                data.CloudFileRev = Settings.ReadAppSetting("CloudFileRev");
 
             }
             catch (Exception exDat)
@@ -989,7 +990,7 @@ namespace BRADEZO.Windows
                     {
                         processNameUsingPort = "UNKNOWN";
                     }
-                    string blockedServers = String.Format(Resources.MAMP_PortUsed, app.ToUpper(), port.ToString(), processNameUsingPort);
+                    string blockedServers = String.Format(BRADEZO.Properties.Resources.MAMP_PortUsed, app.ToUpper(), port.ToString(), processNameUsingPort);
                     HideLoadingIndicatorUI();
                     if (finishedrequest != null)
                         finishedrequest();
@@ -1347,7 +1348,7 @@ namespace BRADEZO.Windows
 
             if (!webServer.IsRunning() && !ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf()))
             {
-                lblStart.Text = Resources.ControlPanel_StartAll;
+                lblStart.Text = BRADEZO.Properties.Resources.ControlPanel_StartAll;
                 xmlStartServers.Visibility = Visibility.Visible;
                 xmlStopServers.Visibility = Visibility.Collapsed;
                 xmlWebStart.Visibility = Visibility.Collapsed;
@@ -1359,7 +1360,7 @@ namespace BRADEZO.Windows
             }
             else
             {
-                lblStart.Text = Resources.ControlPanel_StopAll;
+                lblStart.Text = BRADEZO.Properties.Resources.ControlPanel_StopAll;
 
                 xmlStartServers.Visibility = Visibility.Collapsed;
                 xmlStopServers.Visibility = Visibility.Visible;
@@ -1389,11 +1390,11 @@ namespace BRADEZO.Windows
 
                         if (webServer.GetName() == Constants.nginx_app)
                         {
-                            lblApacheServer.Text = Resources.ControlPanel_Nginx;
+                            lblApacheServer.Text = BRADEZO.Properties.Resources.ControlPanel_Nginx;
                         }
                         else
                         {
-                            lblApacheServer.Text = Resources.ControlPanel_Apache;
+                            lblApacheServer.Text = BRADEZO.Properties.Resources.ControlPanel_Apache;
                         }
 
                         // A running web server service counts as on, in addition to the server
@@ -1731,7 +1732,7 @@ namespace BRADEZO.Windows
             {
                 dv.Add2Log("E", "Error in starting Apache.");
                 dv.Add2Log("E", exc.Message.ToString());
-                MessageBox.Show(exc.Message.ToString(), Resources.MAMP_ErrorStart, MessageBoxButton.OK,
+                MessageBox.Show(exc.Message.ToString(), BRADEZO.Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK,
                     MessageBoxImage.Exclamation);
 
                 HideLoadingIndicatorUI();
@@ -1999,7 +2000,7 @@ namespace BRADEZO.Windows
         {
             // A self-map to a new MAMPSettings instance, so later edits to initData do not change
             // this window's data.
-            Mapper.CreateMap<MAMPSettings, MAMPSettings>();
+            Mapper.Initialize(cfg => cfg.CreateMap<MAMPSettings, MAMPSettings>());
 
             data = Mapper.Map<MAMPSettings, MAMPSettings>(initData);
         }

@@ -59,7 +59,7 @@ namespace BRADEZO.Windows
                 }
 
                 AccessToken = result.AccessToken;
-                Uid = result.Uid;
+                UserId = result.Uid;
 
                 Result = true;
             }

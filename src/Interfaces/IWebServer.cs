@@ -1,0 +1,9 @@
+namespace BRADEZO.Interfaces
+{
+    public interface IWebServer
+    {
+        string GetName();
+        int GetPort();
+        bool IsRunning();
+    }
+}

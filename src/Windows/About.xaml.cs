@@ -1,0 +1,10 @@
+namespace BRADEZO.Windows
+{
+    public partial class About : WindowBase
+    {
+        public About()
+        {
+            InitializeComponent();
+        }
+    }
+}

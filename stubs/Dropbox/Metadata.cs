@@ -1,0 +1,12 @@
+// Stand-in for Dropbox.Api.Files.Metadata (the package is not served here): what the local-folder
+// storage tells about a stored file.
+namespace Dropbox.Api.Files
+{
+    public class Metadata
+    {
+        public string Name { get; set; }
+        public string PathDisplay { get; set; }
+        public string Rev { get; set; }
+        public ulong Size { get; set; }
+    }
+}
