@@ -1999,7 +1999,8 @@ namespace BRADEZO.Windows
         private void ReInitMAMPDataSettings(MAMPSettings initData)
         {
             // A self-map to a new MAMPSettings instance, so later edits to initData do not change
-            // this window's data.
+            // this window's data. The static mapper takes one configuration at a time.
+            Mapper.Reset();
             Mapper.Initialize(cfg => cfg.CreateMap<MAMPSettings, MAMPSettings>());
 
             data = Mapper.Map<MAMPSettings, MAMPSettings>(initData);
