@@ -70,6 +70,10 @@ namespace BRADEZO.Model
     public class MAMPConfFile
     {
         public string myWebLink { get; set; }
+
+        /// <summary>The file's other entries, written back unchanged.</summary>
+        [Newtonsoft.Json.JsonExtensionData]
+        public IDictionary<string, Newtonsoft.Json.Linq.JToken> Others { get; set; }
     }
 
     /// <summary>The banner metadata: one entry per language.</summary>
