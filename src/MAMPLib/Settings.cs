@@ -1,3 +1,4 @@
+using BRADEZO.Utility;
 using Microsoft.Win32;
 
 namespace MAMPLib.Settings
@@ -18,14 +19,25 @@ namespace MAMPLib.Settings
             }
         }
 
-        public static bool IsCloudRegistered()
+        /// <summary>A value written by SetRegistryKey, null when it is missing.</summary>
+        public static string GetRegistryKey(string path, string name)
         {
-            throw new System.NotImplementedException("cloud licence issue");
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+            {
+                return key == null ? null : key.GetValue(name) as string;
+            }
         }
 
+        /// <summary>True once the licence server's registration data has been stored.</summary>
+        public static bool IsCloudRegistered()
+        {
+            return !string.IsNullOrEmpty(GetRegistryKey(GetRegistryPathForMamp(), Constants.registryCloudData));
+        }
+
+        /// <summary>Stores the registration data the licence server returned for a serial.</summary>
         public static void SaveDataRegistry(string data)
         {
-            throw new System.NotImplementedException("cloud licence issue");
+            SetRegistryKey(GetRegistryPathForMamp(), Constants.registryCloudData, data);
         }
     }
 }

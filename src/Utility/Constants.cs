@@ -43,5 +43,13 @@ namespace BRADEZO.Utility
         // word on the command line.
         public const string fileUseDirectLog = "usedirectlog.txt";
         public const string commandLineDebug = "/debug";
+
+        // Cloud trial and registration: the trial's length in days, the registry values (under
+        // the program's registry path) holding the trial's last day and the registration data,
+        // and the app setting with the licence server's address.
+        public const int CloudTrialDays = 30;
+        public const string registryCloudTrialEnd = "CloudTrialEnd";
+        public const string registryCloudData = "CloudData";
+        public const string appSettingLicenceServerUrl = "LicenceServerUrl";
     }
 }
