@@ -117,16 +117,16 @@ namespace BRADEZO.Windows
         private void SavingAndRestarting()
         {
             dv.Add2Log("I", "Doing parsing and saving configurations.");
-            DoParsingAndSaving();
+            DoParsingAndSaving(dataContext, phpEngine);
             dv.Add2Log("I", "Saving changes for general settings.");
-            SaveAllChanges();
+            SaveAllChanges(dataContext);
             dataContext.ModelChanged = false;
             dataContext.BasicSettingsChanged = false;
 
             startAppsReq?.Invoke(isServersRunning);
         }
 
-        private void SaveAllChanges()
+        internal static void SaveAllChanges(MAMPSettings dataContext)
         {
             BRADEZO.Utility.Settings.SaveAppSetting("StartWhenMAMPStart", Convert.ToString(dataContext.StartWhenMAMPStart));
             BRADEZO.Utility.Settings.SaveAppSetting("StopWhenMAMPStop", Convert.ToString(dataContext.StopWhenMAMPStop));
@@ -143,7 +143,7 @@ namespace BRADEZO.Windows
             BRADEZO.Utility.Settings.SaveAppSetting("CloudFileRev", Convert.ToString(dataContext.CloudFileRev));
         }
 
-        private void DoParsingAndSaving()
+        internal static void DoParsingAndSaving(MAMPSettings dataContext, PHPEngine phpEngine)
         {
             string parentpath = BRADEZO.Utility.Settings.GetBaseMampPath();
             // The php.ini path depends on the PHP version and cache chosen in the settings, so a
