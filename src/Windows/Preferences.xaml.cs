@@ -112,8 +112,10 @@ namespace BRADEZO.Windows
                 settings.PHPCacheID = cbPHPCache.SelectedIndex;
             if (cbCloudDatabase.SelectedItem != null && (string)cbCloudDatabase.SelectedItem != settings.CloudDatabase)
                 settings.CloudDatabase = (string)cbCloudDatabase.SelectedItem;
+            // The original settings carry the control panel's web link callback, which writes the
+            // link where the start page reads it.
             if (tbWebLink.Text != (settings.MyWebLink ?? ""))
-                settings.MyWebLink = tbWebLink.Text;
+                settings.MyWebLink = data.MyWebLink = tbWebLink.Text;
 
             // The About tab is opened without an owner; the control panel is then the main window.
             WindowBase owner = (Owner ?? Application.Current.MainWindow) as WindowBase;
@@ -159,11 +161,7 @@ namespace BRADEZO.Windows
             settings.IsCloudExpired = data.IsCloudExpired;
             settings.CloudDaysLeft = data.CloudDaysLeft;
             if (owner?.handleMAMPSettings != null)
-            {
-                // The control panel's hand-back initializes the static mapper each time.
-                Mapper.Reset();
                 owner.handleMAMPSettings(settings);
-            }
         }
     }
 }
