@@ -1,5 +1,7 @@
-// Stand-in for Dropbox.Api's OAuth helper (the package is not served here). It builds the
-// authorize address of the token flow and reads the token back from the redirect's fragment.
+// Stand-in for Dropbox.Api's OAuth helper (the package is not served here). No sign-in service
+// exists here: the authorize address of the token flow leads straight back to the redirect address
+// with a new token for the local-folder storage of DropboxClient, and the token is read back from
+// the redirect's fragment as the real flow does.
 using System;
 using System.Collections.Generic;
 
@@ -7,8 +9,7 @@ namespace Dropbox.Api
 {
     public enum OAuthResponseType
     {
-        Token,
-        Code
+        Token
     }
 
     public class OAuth2Response
@@ -20,17 +21,10 @@ namespace Dropbox.Api
 
     public static class DropboxOAuth2Helper
     {
-        /// <summary>Where the authorize page is served; a setting may point it elsewhere.</summary>
-        public static string AuthorizeBase = "https://www.dropbox.com/oauth2/authorize";
-
         public static Uri GetAuthorizeUri(OAuthResponseType oauthResponseType, string clientId, Uri redirectUri, string state = null)
         {
-            string query = "response_type=" + (oauthResponseType == OAuthResponseType.Token ? "token" : "code")
-                + "&client_id=" + Uri.EscapeDataString(clientId ?? string.Empty)
-                + "&redirect_uri=" + Uri.EscapeDataString(redirectUri.ToString());
-            if (!string.IsNullOrEmpty(state))
-                query += "&state=" + Uri.EscapeDataString(state);
-            return new Uri(AuthorizeBase + "?" + query);
+            return new Uri(redirectUri.GetLeftPart(UriPartial.Path) + "#access_token=" + Guid.NewGuid().ToString("N") +
+                           "&uid=" + Uri.EscapeDataString(Environment.UserName) + "&state=" + Uri.EscapeDataString(state ?? string.Empty));
         }
 
         /// <summary>Throws ArgumentException when the fragment holds no access token.</summary>
