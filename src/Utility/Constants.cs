@@ -43,5 +43,13 @@ namespace BRADEZO.Utility
         // word on the command line.
         public const string fileUseDirectLog = "usedirectlog.txt";
         public const string commandLineDebug = "/debug";
+
+        // The bundle's server programs, relative to Settings.GetBaseMampPath(). nginx is also the
+        // process name of the Nginx server.
+        public const string PROC_NGINX = "nginx";
+        public const string apacheexepath = "bin\\apache\\bin\\httpd.exe";
+        public const string nginxexepath = "bin\\nginx\\nginx.exe";
+        public const string mysqldexepath = "bin\\mysql\\bin\\mysqld.exe";
+        public const string mysqladminexepath = "bin\\mysql\\bin\\mysqladmin.exe";
     }
 }

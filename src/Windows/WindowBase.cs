@@ -35,7 +35,11 @@ namespace BRADEZO.Windows
         /// <summary>The Apache or Nginx server named by the "WebServer" setting, null when unknown.</summary>
         public IWebServer ChooseWebServer(string webServerSetting, Parser parser)
         {
-            throw new NotImplementedException("servers issue");
+            if (webServerSetting == Constants.apache_app)
+                return new ApacheWebServer(parser);
+            if (webServerSetting == Constants.nginx_app)
+                return new NginxWebServer(parser);
+            return null;
         }
 
         public void OpenDocumentOnSystem(string document)
