@@ -22,6 +22,8 @@ namespace BRADEZO.Tests
         {
             Assert.True(new MySQLDBConnection("localhost", "mysql", "root", "", db.Port).TestConnection());
             Assert.False(new MySQLDBConnection("localhost", "mysql", "root", "wrong", db.Port).TestConnection());
+            Assert.Contains("mysql", new MySQLDBConnection("localhost", "mysql", "root", "", db.Port).GetDatabaseNames());
+            Assert.Empty(new MySQLDBConnection("localhost", "mysql", "root", "wrong", db.Port).GetDatabaseNames());
 
             // The control panel's statement for the first start. On MariaDB 10.4 and later
             // mysql.user is a view that can't be updated: the change reports false and the empty

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -281,6 +282,27 @@ namespace BRADEZO.Utility
             {
                 return false;
             }
+        }
+
+        /// <summary>The names of the server's databases; none when it can't be reached.</summary>
+        public List<string> GetDatabaseNames()
+        {
+            var names = new List<string>();
+            try
+            {
+                using (var connection = new MySqlConnection(connectionString))
+                {
+                    connection.Open();
+                    using (var command = new MySqlCommand("SHOW DATABASES", connection))
+                    using (MySqlDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            names.Add(reader.GetString(0));
+                }
+            }
+            catch (MySqlException)
+            {
+            }
+            return names;
         }
 
         /// <summary>

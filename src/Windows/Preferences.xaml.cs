@@ -54,6 +54,10 @@ namespace BRADEZO.Windows
             cbPHPVersion.ItemsSource = settings.PHPData;
             cbPHPVersion.SelectedIndex = settings.PHPVersionID;
             cbPHPCache.SelectedIndex = settings.PHPCacheID;
+            // The databases of the running server, with the password the control panel gives root.
+            settings.Databases.Clear();
+            foreach (string name in new MySQLDBConnection("localhost", "mysql", "root", "root", settings.mysqlport).GetDatabaseNames())
+                settings.Databases.Add(name);
             cbCloudDatabase.ItemsSource = settings.Databases;
             cbCloudDatabase.SelectedItem = settings.CloudDatabase;
             cbCloud.IsChecked = settings.IsCloudActive;
