@@ -838,6 +838,8 @@ namespace BRADEZO.Windows
             // rest at their previous values.
             try
             {
+                dv.Add2Log("I", "Initialize CloudFileRev.");
+                data.CloudFileRev = Settings.ReadAppSetting("CloudFileRev");
                 dv.Add2Log("I", "Initialize cloud option active.");
 
                 data.IsCloudActive = Convert.ToBoolean(Settings.ReadAppSetting("IsCloudActive"));
@@ -859,9 +861,6 @@ namespace BRADEZO.Windows
 
                 dv.Add2Log("I", "Initialize MyWebLink.");
                 data.MyWebLink = Settings.ReadAppSetting("MyWebLink");
-
-                dv.Add2Log("I", "Initialize CloudFileRev.");
-                data.CloudFileRev = Settings.ReadAppSetting("CloudFileRev");
 
             }
             catch (Exception exDat)
@@ -1998,12 +1997,12 @@ namespace BRADEZO.Windows
 
         private void ReInitMAMPDataSettings(MAMPSettings initData)
         {
-            // A self-map to a new MAMPSettings instance, so later edits to initData do not change
-            // this window's data. The static mapper takes one configuration at a time.
+            // Maps the copy onto this window's own data, which keeps its callbacks and stays the
+            // DataContext and the cloud watch's object. The static mapper takes one configuration at a time.
             Mapper.Reset();
             Mapper.Initialize(cfg => cfg.CreateMap<MAMPSettings, MAMPSettings>());
 
-            data = Mapper.Map<MAMPSettings, MAMPSettings>(initData);
+            Mapper.Map(initData, data);
         }
 
         protected void StartApps()

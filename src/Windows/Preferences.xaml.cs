@@ -101,7 +101,7 @@ namespace BRADEZO.Windows
         /// </summary>
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            if (keyBox.FirstCode != null)
+            if (!string.IsNullOrEmpty(keyBox.FirstCode))
             {
                 if (keyBox.HasErrors)
                 {
@@ -116,10 +116,8 @@ namespace BRADEZO.Windows
                 settings.PHPCacheID = cbPHPCache.SelectedIndex;
             if (cbCloudDatabase.SelectedItem != null && (string)cbCloudDatabase.SelectedItem != settings.CloudDatabase)
                 settings.CloudDatabase = (string)cbCloudDatabase.SelectedItem;
-            // The original settings carry the control panel's web link callback, which writes the
-            // link where the start page reads it.
             if (tbWebLink.Text != (settings.MyWebLink ?? ""))
-                settings.MyWebLink = data.MyWebLink = tbWebLink.Text;
+                settings.MyWebLink = tbWebLink.Text;
 
             // The About tab is opened without an owner; the control panel is then the main window.
             WindowBase owner = (Owner ?? Application.Current.MainWindow) as WindowBase;
