@@ -78,12 +78,14 @@ namespace BRADEZO.Tests
                 // shuts mysqld down with it.
                 MariaDb.Run("mariadb", "--no-defaults -h127.0.0.1 -P" + port + " -uroot -e \"SET PASSWORD = PASSWORD('root')\"");
 
-                bool stoppedAll = false;
+                // Quit shuts the program down right after StopProcesses: only a foreground thread
+                // keeps it alive until the servers are down.
+                bool? stoppedInForeground = null;
                 var finished = new ManualResetEventSlim();
                 new ProccessStartManager(finished.Set, port, dataDir, 8889, null, null)
-                    .StopProcesses(() => stoppedAll = true, web);
+                    .StopProcesses(() => stoppedInForeground = !Thread.CurrentThread.IsBackground, web);
                 Assert.True(finished.Wait(60000));
-                Assert.True(stoppedAll);
+                Assert.True(stoppedInForeground);
 
                 Assert.False(web.IsRunning());
                 Assert.False(ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, dataDir));

@@ -103,11 +103,12 @@ namespace BRADEZO.Utility
 
         /// <summary>
         /// Kills the web server's processes and shuts down the bundle's mysqld (and the PRO one
-        /// when its password is known) through mysqladmin, then calls stoppedAll and finished.
+        /// when its password is known) through mysqladmin, then calls stoppedAll and finished. It
+        /// runs on a foreground thread, so a program that quits meanwhile ends once they are down.
         /// </summary>
         public void StopProcesses(NetworkHelper.HandleRequest stoppedAll, IWebServer webServer)
         {
-            Task.Factory.StartNew(() =>
+            new Thread(() =>
             {
                 try
                 {
@@ -137,7 +138,7 @@ namespace BRADEZO.Utility
 
                 stoppedAll?.Invoke();
                 finished?.Invoke();
-            });
+            }).Start();
         }
 
         /// <summary>

@@ -46,16 +46,22 @@ namespace BRADEZO.Windows
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
-        /// <summary>The version mysql_upgrade noted in the data folder as 55, 56 or 57; 0 when unknown.</summary>
+        /// <summary>
+        /// The version noted in the data folder as 55, 56 or 57, from mysql_upgrade_info, else from
+        /// dbversion.txt, the two files the control panel reads; 0 when unknown.
+        /// </summary>
         private int ReadDBVersion()
         {
-            switch (MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText(FileManager.LoadTextFromFile(data.MySQLDbPath + "mysql_upgrade_info")))
+            foreach (string file in new[] { "mysql_upgrade_info", "dbversion.txt" })
             {
-                case MySQLVersion.Version55: return 55;
-                case MySQLVersion.Version56: return 56;
-                case MySQLVersion.Version57: return 57;
-                default: return 0;
+                switch (MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText(FileManager.LoadTextFromFile(data.MySQLDbPath + file)))
+                {
+                    case MySQLVersion.Version55: return 55;
+                    case MySQLVersion.Version56: return 56;
+                    case MySQLVersion.Version57: return 57;
+                }
             }
+            return 0;
         }
     }
 }
