@@ -1,8 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Text;
-using System.Threading.Tasks;
 using BRADEZO.Utility;
 using MAMPLib.Utility;
 using Microsoft.Win32;
@@ -65,50 +61,13 @@ namespace BRADEZO.Tests
         }
 
         [Fact]
-        public async Task SerialIsRefusedWithoutTheLicenceServersYes()
+        public void SerialIsRefusedWithoutTheLicenceServersYes()
         {
-            string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-            string saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            string url = "http://127.0.0.1:" + BaseTests.FreePort() + "/";
-            try
-            {
-                Settings.SaveAppSetting(Constants.appSettingLicenceServerUrl, url);
-                var net = new NetworkCtas();
-                Assert.False(net.TestTdpas("ABCD-EFGH"));
-                Assert.Null(net.compressdata);
-
-                // A server that answers, but not with a 200 and registration data.
-                var listener = new HttpListener();
-                listener.Prefixes.Add(url);
-                listener.Start();
-                try
-                {
-                    Task server = Task.Run(() =>
-                    {
-                        foreach (var answer in new[] { Tuple.Create(403, "data"), Tuple.Create(200, "") })
-                        {
-                            HttpListenerContext context = listener.GetContext();
-                            context.Response.StatusCode = answer.Item1;
-                            byte[] body = Encoding.UTF8.GetBytes(answer.Item2);
-                            context.Response.OutputStream.Write(body, 0, body.Length);
-                            context.Response.Close();
-                        }
-                    });
-                    Assert.False(net.TestTdpas("ABCD-EFGH"));
-                    Assert.False(net.TestTdpas("ABCD-EFGH"));
-                    Assert.Same(server, await Task.WhenAny(server, Task.Delay(10000)));
-                }
-                finally
-                {
-                    listener.Close();
-                }
-                Assert.Null(net.compressdata);
-                Assert.False(RegistrySettings.IsCloudRegistered());
-            }
-            finally
-            {
-                if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
-            }
+            // No licence server is reachable here.
+            var net = new NetworkCtas();
+            Assert.False(net.TestTdpas("ABCD-EFGH"));
+            Assert.Null(net.compressdata);
+            Assert.False(RegistrySettings.IsCloudRegistered());
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace MAMPLib.Utility
         }
     }
 
-    /// <summary>Asks the licence server (app setting LicenceServerUrl) about a serial.</summary>
+    /// <summary>Asks the licence server (Constants.LicenceServerUrl) about a serial.</summary>
     public class NetworkCtas
     {
         /// <summary>The registration data the server returned for an accepted serial.</summary>
@@ -89,7 +89,7 @@ namespace MAMPLib.Utility
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(BRADEZO.Utility.Settings.ReadAppSetting(Constants.appSettingLicenceServerUrl));
+                var request = (HttpWebRequest)WebRequest.Create(Constants.LicenceServerUrl);
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 byte[] body = Encoding.UTF8.GetBytes("serial=" + Uri.EscapeDataString(serial ?? ""));

@@ -34,6 +34,7 @@ namespace BRADEZO.Utility
 
         public const string urlBannerData = "https://apps.vendor.example/Win/banner/{0}/banner.json";
         public const string MAMPStoreLink = "https://www.vendor.example/en/buy/";
+        public const string LicenceServerUrl = "https://licence.vendor.example/cloud/register";
 
         public const string LocalhostCloudName = "localhost.zip";
         public const string LocalhostCloudEncryptedName = "localhost.enc.zip";
@@ -45,12 +46,10 @@ namespace BRADEZO.Utility
         public const string commandLineDebug = "/debug";
 
         // Cloud trial and registration: the trial's length in days, the registry values (under
-        // the program's registry path) holding the trial's last day and the registration data,
-        // and the app setting with the licence server's address.
+        // the program's registry path) holding the trial's last day and the registration data.
         public const int CloudTrialDays = 30;
         public const string registryCloudTrialEnd = "CloudTrialEnd";
         public const string registryCloudData = "CloudData";
-        public const string appSettingLicenceServerUrl = "LicenceServerUrl";
 
         // The bundle's server programs, relative to Settings.GetBaseMampPath(). nginx is also the
         // process name of the Nginx server.

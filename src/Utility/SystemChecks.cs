@@ -14,7 +14,7 @@ namespace BRADEZO.Utility
     /// </summary>
     public class FileSystemAccessRights
     {
-        private static readonly string[] workingFolders = { "logs", "tmp", "conf", "db\\mysql", "bin\\php\\sessions" };
+        private static readonly string[] workingFolders = { "logs", "conf", "db\\mysql", "bin\\php\\sessions" };
         private const string htdocsFolder = "htdocs";
 
         private readonly string path;

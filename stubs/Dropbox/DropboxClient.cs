@@ -108,8 +108,6 @@ namespace Dropbox.Api.Files
                 return null;
             return new Metadata
             {
-                Name = Path.GetFileName(file),
-                PathDisplay = "/" + path.TrimStart('/'),
                 Rev = File.Exists(file + ".rev") ? File.ReadAllText(file + ".rev") : string.Empty,
                 Size = (ulong)new FileInfo(file).Length
             };

@@ -4,8 +4,6 @@ namespace Dropbox.Api.Files
 {
     public class Metadata
     {
-        public string Name { get; set; }
-        public string PathDisplay { get; set; }
         public string Rev { get; set; }
         public ulong Size { get; set; }
     }
