@@ -62,11 +62,14 @@ namespace BRADEZO.Utility
         [DllImport("advapi32.dll", EntryPoint = "OpenSCManagerW", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern IntPtr OpenSCManager(string machineName, string databaseName, uint dwAccess);
 
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool CloseServiceHandle(IntPtr hSCObject);
+
 
         /// <summary>
         /// Changes only the start type. Every other field is passed as "no change" or null, so the
         /// binary path, account and dependencies stay as they are. The handles from OpenSCManager
-        /// and OpenService are never closed here.
+        /// and OpenService are closed on every path.
         /// </summary>
         public static void ChangeStartMode(ServiceController svc, ServiceStartMode mode)
         {
@@ -79,42 +82,52 @@ namespace BRADEZO.Utility
                 throw new ExternalException("Open Service Manager Error");
             }
 
-            // Query and change-config rights are the minimum ChangeServiceConfig needs for this
-            // service.
-            var serviceHandle = OpenService(
-                scManagerHandle,
-                svc.ServiceName,
-                ServiceHelper.SERVICE_QUERY_CONFIG | ServiceHelper.SERVICE_CHANGE_CONFIG);
-
-            if (serviceHandle == IntPtr.Zero)
+            IntPtr serviceHandle = IntPtr.Zero;
+            try
             {
-                throw new ExternalException("Open Service Error");
+                // Query and change-config rights are the minimum ChangeServiceConfig needs for this
+                // service.
+                serviceHandle = OpenService(
+                    scManagerHandle,
+                    svc.ServiceName,
+                    ServiceHelper.SERVICE_QUERY_CONFIG | ServiceHelper.SERVICE_CHANGE_CONFIG);
+
+                if (serviceHandle == IntPtr.Zero)
+                {
+                    throw new ExternalException("Open Service Error");
+                }
+
+                // The ServiceStartMode value is cast straight to the Win32 start type, which works
+                // because the enum values match the SERVICE_*_START codes (Automatic is 2, Manual 3,
+                // Disabled 4).
+                var result = ChangeServiceConfig(
+                    serviceHandle,
+                    ServiceHelper.SERVICE_NO_CHANGE,
+                    (uint)mode,
+                    ServiceHelper.SERVICE_NO_CHANGE,
+                    null,
+                    null,
+                    IntPtr.Zero,
+                    null,
+                    null,
+                    null,
+                    null);
+
+                if (result == false)
+                {
+                    // This must be read right after the failing call, before any other P/Invoke can
+                    // overwrite the thread's last error.
+                    int nError = Marshal.GetLastWin32Error();
+                    var win32Exception = new Win32Exception(nError);
+                    throw new ExternalException("Could not change service start type: "
+                        + win32Exception.Message);
+                }
             }
-
-            // The ServiceStartMode value is cast straight to the Win32 start type, which works
-            // because the enum values match the SERVICE_*_START codes (Automatic is 2, Manual 3,
-            // Disabled 4).
-            var result = ChangeServiceConfig(
-                serviceHandle,
-                ServiceHelper.SERVICE_NO_CHANGE,
-                (uint)mode,
-                ServiceHelper.SERVICE_NO_CHANGE,
-                null,
-                null,
-                IntPtr.Zero,
-                null,
-                null,
-                null,
-                null);
-
-            if (result == false)
+            finally
             {
-                // This must be read right after the failing call, before any other P/Invoke can
-                // overwrite the thread's last error.
-                int nError = Marshal.GetLastWin32Error();
-                var win32Exception = new Win32Exception(nError);
-                throw new ExternalException("Could not change service start type: "
-                    + win32Exception.Message);
+                if (serviceHandle != IntPtr.Zero)
+                    CloseServiceHandle(serviceHandle);
+                CloseServiceHandle(scManagerHandle);
             }
         }
 
@@ -126,19 +139,20 @@ namespace BRADEZO.Utility
         {
             try
             {
-                ServiceController serviceToStop = new ServiceController();
-
-                serviceToStop.ServiceName = serviceName;
-                string status = serviceToStop.Status.ToString();
-
-                if (status == Constants.serviceStatusRunning)
+                using (ServiceController serviceToStop = new ServiceController())
                 {
-                    return (true);
-                }
-                else
-                        if (status == Constants.serviceStatusStopped)
-                {
-                    return (false);
+                    serviceToStop.ServiceName = serviceName;
+                    string status = serviceToStop.Status.ToString();
+
+                    if (status == Constants.serviceStatusRunning)
+                    {
+                        return (true);
+                    }
+                    else
+                            if (status == Constants.serviceStatusStopped)
+                    {
+                        return (false);
+                    }
                 }
             }
             catch (Exception e)
@@ -156,21 +170,22 @@ namespace BRADEZO.Utility
         {
             try
             {
-                ServiceController serviceToStop = new ServiceController();
-
-                serviceToStop.ServiceName = serviceName;
-                string status = serviceToStop.Status.ToString();
-
-                if (status == Constants.serviceStatusStopped)
+                using (ServiceController serviceToStop = new ServiceController())
                 {
-                    serviceToStop.Start();
-                    TimeSpan timeout = new TimeSpan(0, 0, Constants.serviceruntimeout);
-                    serviceToStop.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                    serviceToStop.ServiceName = serviceName;
+                    string status = serviceToStop.Status.ToString();
 
-                    if (request != null)
-                        request.Invoke();
+                    if (status == Constants.serviceStatusStopped)
+                    {
+                        serviceToStop.Start();
+                        TimeSpan timeout = new TimeSpan(0, 0, Constants.serviceruntimeout);
+                        serviceToStop.WaitForStatus(ServiceControllerStatus.Running, timeout);
 
-                    return true;
+                        if (request != null)
+                            request.Invoke();
+
+                        return true;
+                    }
                 }
             }
             catch (Exception e)
@@ -192,22 +207,23 @@ namespace BRADEZO.Utility
 
             try
             {
-                ServiceController serviceToStop = new ServiceController();
-
-                serviceToStop.ServiceName = serviceName;
-                string status = serviceToStop.Status.ToString();
-
-                if (status == Constants.serviceStatusRunning)
+                using (ServiceController serviceToStop = new ServiceController())
                 {
-                    serviceToStop.Stop();
-                    // There is no timeout, so this blocks until the service reports Stopped. A
-                    // service that hangs in StopPending blocks the caller here.
-                    serviceToStop.WaitForStatus(ServiceControllerStatus.Stopped);
+                    serviceToStop.ServiceName = serviceName;
+                    string status = serviceToStop.Status.ToString();
 
-                    if (request != null)
-                        request.Invoke();
+                    if (status == Constants.serviceStatusRunning)
+                    {
+                        serviceToStop.Stop();
+                        // There is no timeout, so this blocks until the service reports Stopped. A
+                        // service that hangs in StopPending blocks the caller here.
+                        serviceToStop.WaitForStatus(ServiceControllerStatus.Stopped);
 
-                    return true;
+                        if (request != null)
+                            request.Invoke();
+
+                        return true;
+                    }
                 }
             }
             catch (Exception e)
@@ -227,21 +243,22 @@ namespace BRADEZO.Utility
         {
             try
             {
-                ServiceController serviceToStop = new ServiceController();
-
-                serviceToStop.ServiceName = serviceName;
-                string status = serviceToStop.Status.ToString();
-
-                if (status == Constants.serviceStatusRunning)
+                using (ServiceController serviceToStop = new ServiceController())
                 {
-                    serviceToStop.Stop();
-                    serviceToStop.WaitForStatus(ServiceControllerStatus.Stopped);
+                    serviceToStop.ServiceName = serviceName;
+                    string status = serviceToStop.Status.ToString();
 
-                    if (request != null)
-                        request.Invoke();
+                    if (status == Constants.serviceStatusRunning)
+                    {
+                        serviceToStop.Stop();
+                        serviceToStop.WaitForStatus(ServiceControllerStatus.Stopped);
+
+                        if (request != null)
+                            request.Invoke();
+                    }
+
+                    return (true);
                 }
-
-                return (true);
             }
             catch (Exception e)
             {
@@ -273,6 +290,10 @@ namespace BRADEZO.Utility
             {
                 System.Diagnostics.Debug.WriteLine(ex.Message.ToString());
             }
+            finally
+            {
+                controller.Dispose();
+            }
             return (false);
         }
 
@@ -290,7 +311,7 @@ namespace BRADEZO.Utility
                 throw new ArgumentException(string.Empty);
             }
             var info = new DirectoryInfo(path);
-            DirectorySecurity directorySecurity = info.GetAccessControl(AccessControlSections.All);
+            DirectorySecurity directorySecurity = info.GetAccessControl(AccessControlSections.Access);
             AuthorizationRuleCollection directoryCollectionRules = directorySecurity.GetAccessRules(true, true, typeof(NTAccount));
 
             AuthorizationRuleCollection directorySIDCollectionRules = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));

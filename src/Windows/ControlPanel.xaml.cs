@@ -1551,8 +1551,8 @@ namespace BRADEZO.Windows
                 // StopAllStatusThreads is passed as the finish callback and calls Shutdown once
                 // the processes are down. Otherwise the threads are stopped and the app shuts down
                 // at once.
-                if (webServer.IsRunning() && (ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf())
-                    && data.StopWhenMAMPStop))
+                if ((webServer.IsRunning() || ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf()))
+                    && data.StopWhenMAMPStop)
                 {
                     ShowLoadingIndicatorUI();
 
@@ -2486,6 +2486,7 @@ namespace BRADEZO.Windows
                 {
                     dv.Add2Log("E", "Error in Dropbox operations.");
                     dv.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(cont.Exception));
+                    CloudLayerChangeState(Visibility.Collapsed);
                     return;
                 }
                 else
@@ -2503,6 +2504,7 @@ namespace BRADEZO.Windows
                         {
                             dv.Add2Log("E", "Error in Dropbox operations.");
                             dv.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(contx.Exception));
+                            CloudLayerChangeState(Visibility.Collapsed);
                             return;
                         }
                         else

@@ -36,6 +36,7 @@ namespace BRADEZO.Windows
             this.MessageAdditional = MessageAdditional;
             this.Caption = Caption;
             this.txtMessage.Text = this.Message;
+            this.txtMessageAdditional.Text = this.MessageAdditional;
             Title = this.Caption;
         }
 
