@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRADEZO.Utility;
 
 namespace BRADEZO.Model
 {
@@ -22,9 +23,9 @@ namespace BRADEZO.Model
         {
             switch (type)
             {
-                case AppType.Apache: return "Apache";
-                case AppType.MySQL: return "MySQL";
-                default: return "Nginx";
+                case AppType.Apache: return Constants.apache_app;
+                case AppType.MySQL: return Constants.APP_MYSQL;
+                default: return Constants.nginx_app;
             }
         }
     }

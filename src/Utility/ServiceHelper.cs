@@ -277,7 +277,7 @@ namespace BRADEZO.Utility
                 string status = controller.Status.ToString();
                 // Paused or pending states count as not installed. A missing service makes Status
                 // throw InvalidOperationException, which is logged and gives false.
-                if (status == "Running" || status == "Stopped")
+                if (status == Constants.serviceStatusRunning || status == Constants.serviceStatusStopped)
                 {
                     return (true);
                 }

@@ -521,7 +521,7 @@ namespace BRADEZO.Windows
 
         private string GetPROMySQLVersionAsText()
         {
-            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(Settings.GetBaseMampPath() + @"bin\mysql\bin\mysqld.exe");
+            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(Settings.GetBaseMampPath() + Constants.mysqldexepath);
             string version = fileVersionInfo.ProductVersion;
             Debug.WriteLine(version);
 

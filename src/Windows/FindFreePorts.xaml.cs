@@ -148,7 +148,7 @@ namespace BRADEZO.Windows
             string parentpath = BRADEZO.Utility.Settings.GetBaseMampPath();
             // The php.ini path depends on the PHP version and cache chosen in the settings, so a
             // different choice targets a different file.
-            Parser parser = new Parser(parentpath + "conf\\apache\\httpd.conf", parentpath + "conf\\mysql\\my.ini", parentpath + "conf\\" + phpEngine.GetVersionName(dataContext.PHPVersionID, dataContext.PHPCacheID) + "\\php.ini");
+            Parser parser = new Parser(parentpath + Constants.apacheconfpath, parentpath + Constants.mysqlconfpath, parentpath + "conf\\" + phpEngine.GetVersionName(dataContext.PHPVersionID, dataContext.PHPCacheID) + "\\php.ini");
             parser.writeDocumentRootToConf(dataContext.DocumentRoot);
             parser.writeApachePortToConf(dataContext.apacheport);
             parser.writeMySQLPortToConf(dataContext.mysqlport);

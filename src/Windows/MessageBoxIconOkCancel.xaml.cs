@@ -58,7 +58,7 @@ namespace BRADEZO.Windows
         /// </summary>
         private void yesbtn_Click(object sender, RoutedEventArgs e)
         {
-            string pathlog = BRADEZO.Utility.Settings.GetBaseMampPath() + "logs\\mampapp.log";
+            string pathlog = dv.LogFile;
             dv.Add2Log("I", "Path to log file: " + pathlog);
             OpenNotepad(pathlog);
             clickedYes = true;
