@@ -139,10 +139,10 @@ namespace BRADEZO.Utility
         {
             try
             {
-                using (ServiceController serviceToStop = new ServiceController())
+                using (ServiceController service = new ServiceController())
                 {
-                    serviceToStop.ServiceName = serviceName;
-                    string status = serviceToStop.Status.ToString();
+                    service.ServiceName = serviceName;
+                    string status = service.Status.ToString();
 
                     if (status == Constants.serviceStatusRunning)
                     {
@@ -170,16 +170,16 @@ namespace BRADEZO.Utility
         {
             try
             {
-                using (ServiceController serviceToStop = new ServiceController())
+                using (ServiceController serviceToStart = new ServiceController())
                 {
-                    serviceToStop.ServiceName = serviceName;
-                    string status = serviceToStop.Status.ToString();
+                    serviceToStart.ServiceName = serviceName;
+                    string status = serviceToStart.Status.ToString();
 
                     if (status == Constants.serviceStatusStopped)
                     {
-                        serviceToStop.Start();
+                        serviceToStart.Start();
                         TimeSpan timeout = new TimeSpan(0, 0, Constants.serviceruntimeout);
-                        serviceToStop.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                        serviceToStart.WaitForStatus(ServiceControllerStatus.Running, timeout);
 
                         if (request != null)
                             request.Invoke();

@@ -92,7 +92,7 @@ namespace BRADEZO.Windows
 
         private CloudOperations cloudLiveTracking { get; set; }
 
-        private PHPSettings phpExecPath { get; set; }
+        private PHPSettings phpSettings { get; set; }
 
         public ControlPanel()
         {
@@ -275,8 +275,8 @@ namespace BRADEZO.Windows
             {
                 // PHP configs are written in a fire-and-forget task. Exceptions thrown here are
                 // not seen by RunWorkerCompleted.
-                phpExecPath = new PHPSettings();
-                phpExecPath.WriteAllConfigs();
+                phpSettings = new PHPSettings();
+                phpSettings.WriteAllConfigs();
             });
         }
 
@@ -287,16 +287,16 @@ namespace BRADEZO.Windows
 
             dv.Add2Log("I", "Checking file access rights:" + identity.Name.ToString());
 
-            FileSystemAccessRights svc = new FileSystemAccessRights(Settings.GetBaseMampPath(),
+            FileSystemAccessRights accessRights = new FileSystemAccessRights(Settings.GetBaseMampPath(),
                 identity.Name.ToString());
 
-            if (!svc.CheckFileSystemRights())
+            if (!accessRights.CheckFileSystemRights())
             {
                 dv.Add2Log("I", "MAMP detected that it needs to set file access rights for at least one file.");
-                FileSystemAccessRightsData data = svc.CheckAndSetACL(dv, setHTDocsAccessRights);
-                if (!data.IsSuccess)
+                FileSystemAccessRightsData rightsData = accessRights.CheckAndSetACL(dv, setHTDocsAccessRights);
+                if (!rightsData.IsSuccess)
                 {
-                    dv.Add2Log("E", "Could not set access rights on folder: " + data.name);
+                    dv.Add2Log("E", "Could not set access rights on folder: " + rightsData.name);
                 }
             }
         }
@@ -529,11 +529,11 @@ namespace BRADEZO.Windows
 
             try
             {
-                int lastSlashIndex = version.LastIndexOf(".");
-                string subsetPath = version.Substring(0, lastSlashIndex);
-                Debug.WriteLine(subsetPath);
+                int lastDotIndex = version.LastIndexOf(".");
+                string shortVersion = version.Substring(0, lastDotIndex);
+                Debug.WriteLine(shortVersion);
 
-                return subsetPath;
+                return shortVersion;
             }
             catch (Exception exc)
             {
@@ -615,7 +615,7 @@ namespace BRADEZO.Windows
             var task1 = Task.Factory.StartNew(() =>
 
             {
-                string url0 = string.Empty;
+                string imageUrl = string.Empty;
 
                 dv.Add2Log("I", "Downloading image banner.");
 
@@ -623,23 +623,23 @@ namespace BRADEZO.Windows
                 // language uses English.
                 if (Utility.Settings.GetCurrentLanguageCodeOnlyAvailable() == "de")
                 {
-                    url0 = banner.de.current.imageUrl;
+                    imageUrl = banner.de.current.imageUrl;
 
                     actionUpper = banner.de.current.actionTop;
                     actionLower = banner.de.current.actionLower;
                 }
                     else
                 {
-                    url0 = banner.en.current.imageUrl;
+                    imageUrl = banner.en.current.imageUrl;
 
                     actionUpper = banner.en.current.actionTop;
                     actionLower = banner.en.current.actionLower;
                 }
 
-                dv.Add2Log("I", "Image banner url:" + url0);
+                dv.Add2Log("I", "Image banner url:" + imageUrl);
 
                 FileDownloader fileLoader = new FileDownloader();
-                bimage = fileLoader.DoDownloadSynchronous(url0);
+                bimage = fileLoader.DoDownloadSynchronous(imageUrl);
 
                 dv.Add2Log("I", "Decoding image from byte array.");
 
@@ -1049,9 +1049,9 @@ namespace BRADEZO.Windows
 
             // The MAMP PRO port and password from the file are passed so the stop manager can also
             // reach a PRO-owned mysqld in the all-users folder.
-            ProccessStartManager spctt = new ProccessStartManager(finishedStopRequest, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf(),
+            ProccessStartManager processManager = new ProccessStartManager(finishedStopRequest, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf(),
                 processData.port, processData.mysqlpass, Settings.GetAllUsersDBFolder());
-            spctt.StopProcesses(stoppedAllProcesses, webServer);
+            processManager.StopProcesses(stoppedAllProcesses, webServer);
         }
 
         private void finishedStopRequest()
@@ -1556,9 +1556,9 @@ namespace BRADEZO.Windows
                 {
                     ShowLoadingIndicatorUI();
 
-                    ProccessStartManager spctt = new ProccessStartManager(StopAllStatusThreads, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf(),
+                    ProccessStartManager processManager = new ProccessStartManager(StopAllStatusThreads, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf(),
                         8889, null,null);
-                    spctt.StopProcesses(null, webServer);
+                    processManager.StopProcesses(null, webServer);
                     e.Cancel = true;
                 }
                 else
@@ -1688,9 +1688,9 @@ namespace BRADEZO.Windows
 
             MAMPPROProcessData processData = GetMAMPPROProcessMySQLPassword();
 
-            ProccessStartManager spttc = new ProccessStartManager(finishedStartRequest, ApacheStartException, ParserConfiguration.GetMySQLDataDirFromConf(), 
+            ProccessStartManager processManager = new ProccessStartManager(finishedStartRequest, ApacheStartException, ParserConfiguration.GetMySQLDataDirFromConf(), 
                 processData.port, processData.mysqlpass, Settings.GetAllUsersDBFolder());
-            spttc.StartProcesses(webServer);
+            processManager.StartProcesses(webServer);
         }
 
         private void finishedStartRequest()
