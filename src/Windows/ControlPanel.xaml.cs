@@ -325,7 +325,6 @@ namespace BRADEZO.Windows
                 }
             }catch(Exception exAll)
             {
-                string msg = exAll.Message.ToString();
                 MessageBox.Show(
                     "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.",
                     "Saving configuration", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -741,20 +740,19 @@ namespace BRADEZO.Windows
             if (data == null)
                 data = new MAMPSettings(HandleWebLinkOpening, HandleChangesInCloudOptions);
 
-            Parser ps = ParserConf;
-            if (ps == null)
+            if (ParserConf == null)
             {
                 dv.Add2Log("E", "General Exception! Parse object is null for MAMP Servers in InitUISet.!");
             }
 
-            string docRoot = ps.getDocumentRootFromConf();
+            string docRoot = ParserConf.getDocumentRootFromConf();
 
             int apport = 80;
 
 
             // An Apache or MySQL port that cannot be parsed aborts initialization by throwing. A
             // bad Nginx port is only logged and the default 80 is kept.
-            if (int.TryParse(ps.getApachePortFromConf(), out apport))
+            if (int.TryParse(ParserConf.getApachePortFromConf(), out apport))
             {
                 dv.Add2Log("I", "Apache port for MAMP:" + apport.ToString());
             }
@@ -762,15 +760,15 @@ namespace BRADEZO.Windows
             {
                 dv.Add2Log("E",
                     "There was an error in parsing configuration files for Apache: " +
-                    ps.getApachePortFromConf());
+                    ParserConf.getApachePortFromConf());
                 throw new Exception(
                     "There was an error in parsing configuration files for Apache: " +
-                    ps.getApachePortFromConf());
+                    ParserConf.getApachePortFromConf());
             }
 
             int mysqlport = 3306;
 
-            if (int.TryParse(ps.GetMySQLPortFromConf(), out mysqlport))
+            if (int.TryParse(ParserConf.GetMySQLPortFromConf(), out mysqlport))
             {
                 dv.Add2Log("I", "MySQL port for MAMP:" + mysqlport.ToString());
             }
@@ -778,17 +776,17 @@ namespace BRADEZO.Windows
             {
                 dv.Add2Log("E",
                     "There was an error in parsing configuration files for MySQL: " +
-                    ps.GetMySQLPortFromConf());
+                    ParserConf.GetMySQLPortFromConf());
                 throw new Exception(
                     "There was an error in parsing configuration files for MySQL: " +
-                    ps.GetMySQLPortFromConf());
+                    ParserConf.GetMySQLPortFromConf());
             }
 
             //default loaded from sample conf
             int nginxPort = 80;
             try
             {
-                nginxPort = ps.getNginxListenPort();
+                nginxPort = ParserConf.getNginxListenPort();
 
                 dv.Add2Log("I", "Nginx port for MAMP from configuration file:" + nginxPort.ToString());
             }
@@ -807,9 +805,9 @@ namespace BRADEZO.Windows
 
             }
 
-            string phpfromConf = ps.GetPHPIniDirFromConf();
+            string phpfromConf = ParserConf.GetPHPIniDirFromConf();
 
-            Parser.phpCaches cacheVersion = ps.GetCacheversion();
+            Parser.phpCaches cacheVersion = ParserConf.GetCacheversion();
 
             data.apacheport = apport;
             data.mysqlport = mysqlport;
@@ -831,7 +829,6 @@ namespace BRADEZO.Windows
 
 
             //check and turn cloud live operations
-            WebStartHelper lwebStart = new WebStartHelper();
             
 
             // The cloud settings sit in one try block. The first setting that fails leaves the
@@ -869,7 +866,7 @@ namespace BRADEZO.Windows
             }
             
 
-            data.MySQLDbPath = ps.GetMySQLDataDirFromConf();
+            data.MySQLDbPath = ParserConf.GetMySQLDataDirFromConf();
 
             data.appversion = FileManager.GetMAMPFileVersion(Assembly.GetExecutingAssembly());
 
@@ -878,7 +875,7 @@ namespace BRADEZO.Windows
            data.bannerData = null;
             
 
-            InitPHPData(ps);
+            InitPHPData(ParserConf);
 
             // A null web server aborts initialization. The start and preferences handlers also
             // check for null, because that state is then reachable.
@@ -1291,7 +1288,6 @@ namespace BRADEZO.Windows
         {
             // 127.0.0.1
             string host = "127.0.0.1";
-            int portNumber = port;
             // This resolves the literal address and takes its first entry. Connect blocks until
             // the TCP handshake succeeds or fails; ReceiveTimeout does not limit it.
             IPAddress ipaddress = Dns.GetHostAddresses(host)[0];
@@ -1301,7 +1297,7 @@ namespace BRADEZO.Windows
                 var sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                     ProtocolType.Tcp);
                 sck.ReceiveTimeout = 20;
-                sck.Connect(ipaddress, portNumber);
+                sck.Connect(ipaddress, port);
                 return true;
             }
             catch (SocketException e)

@@ -176,8 +176,7 @@ namespace BRADEZO.Windows
             foreach(PortsUsed p in usedPort)
             {
                 // Each busy port is replaced by the first free port at or above it.
-                int novi = FindNewPort(p.port);
-                p.portNew = novi;
+                p.portNew = FindNewPort(p.port);
             }
             return usedPort;
         }
