@@ -66,7 +66,7 @@ namespace BRADEZO.Utility
                     (string.IsNullOrEmpty(database) ? " --all-databases" : " --databases \"" + database + "\""), null, dump);
 
                 Say("Packing the document root and the database...");
-                string archive = Path.Combine(folder, CloudName());
+                string archive = Path.Combine(folder, CloudName(data));
                 using (var zip = new ZipFile())
                 {
                     if (data.IsCloudEncrypted)
@@ -134,19 +134,19 @@ namespace BRADEZO.Utility
         public async Task<bool> LogAndDownload(int mysqlPort, string user)
         {
             string folder = ArchiveFolder();
-            string archive = Path.Combine(folder, CloudName());
+            string archive = Path.Combine(folder, CloudName(data));
             string dump = Path.Combine(folder, DumpName);
             try
             {
                 DropboxClient client = SignIn();
-                Metadata stored = await client.Files.GetMetadataAsync("/" + CloudName());
+                Metadata stored = await client.Files.GetMetadataAsync("/" + CloudName(data));
                 if (stored == null)
                     return false;
 
                 Directory.CreateDirectory(folder);
                 Say("Downloading the archive...");
                 using (FileStream file = File.Create(archive))
-                    stored = await client.Files.DownloadAsync("/" + CloudName(), file, Progress((long)stored.Size), cancellation.Token);
+                    stored = await client.Files.DownloadAsync("/" + CloudName(data), file, Progress((long)stored.Size), cancellation.Token);
 
                 Say("Unpacking the document root...");
                 Unpack(archive, dump);
@@ -204,7 +204,7 @@ namespace BRADEZO.Utility
                         string token = Settings.ReadAppSetting("CloudAccessToken");
                         if (!data.IsUploading && !string.IsNullOrEmpty(token))
                         {
-                            Metadata stored = await new DropboxClient(token).Files.GetMetadataAsync("/" + CloudName());
+                            Metadata stored = await new DropboxClient(token).Files.GetMetadataAsync("/" + CloudName(data));
                             if (stored != null && stored.Rev != data.CloudFileRev && stored.Rev != announced)
                             {
                                 announced = stored.Rev;
@@ -223,9 +223,10 @@ namespace BRADEZO.Utility
             });
         }
 
-        private string CloudName()
+        /// <summary>The archive's name in the cloud: the encrypted one while encryption is on.</summary>
+        internal static string CloudName(MAMPSettings data)
         {
-            return data.IsCloudEncrypted ? Constants.LocalhostCloudEncryptedName : Constants.LocalhostCloudName;
+            return data != null && data.IsCloudEncrypted ? Constants.LocalhostCloudEncryptedName : Constants.LocalhostCloudName;
         }
 
         private static string ArchiveFolder()

@@ -73,7 +73,7 @@ namespace BRADEZO.Windows
 
         public string GetFileNameForCloudFile()
         {
-            return data != null && data.IsCloudEncrypted ? Constants.LocalhostCloudEncryptedName : Constants.LocalhostCloudName;
+            return CloudOperations.CloudName(data);
         }
     }
 }
